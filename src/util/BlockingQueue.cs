@@ -1,0 +1,11 @@
+using System;
+
+namespace mirorio.util
+{
+	public class BlockingQueueStoppedException : ApplicationException
+	{
+		public BlockingQueueStoppedException(string msg) : base(msg)
+		{	
+		}
+	}
+}
