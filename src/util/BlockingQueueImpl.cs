@@ -100,13 +100,6 @@ namespace mirorio.util
 					Monitor.Wait(semaphore);
 				}
 				
-				// in order to make the synchronization complete all blocked threads when the
-				// #stop method has been called.. 
-				if (this.stopped)
-				{
-					throw new BlockingQueueStoppedException("Queue was stopped");
-				}
-					
 				// take element out
 				T element = queue.Dequeue();
 				
