@@ -20,6 +20,7 @@ namespace mirorio.protocols.membership
 		private MessageReceivedDelegate listener;
 		private bool stopped;
 		private string memberName;
+		private ManualResetEvent joined = new ManualResetEvent(false);
 
 		/// <summary>
 		/// Creates a multicast receiver which listens for multicast messages at specified address and port.
@@ -34,7 +35,6 @@ namespace mirorio.protocols.membership
 			this.groupPort = groupPort;
 			this.listener = listener;
 			this.memberName = memberName;
-			this.receiver = new ReusableUdpClient(this.groupPort);
 		
 			// start receiving in separate thread
 			this.t = new Thread(new ThreadStart(Listen));
@@ -49,8 +49,12 @@ namespace mirorio.protocols.membership
 		public void Start()
 		{
 			stopped = false;
+			// bound only now, so that no datagram sent before joining is received
+			this.receiver = new ReusableUdpClient(this.groupPort);
 			t.Start();
 			
+			// the group member's own JOIN message, sent once it was started, must be received
+			joined.WaitOne();
 			Debug.WriteLine("[MulticastReceiver#Start] " + memberName + ": Multicast receiver started.");
 		}
 		
@@ -64,6 +68,7 @@ namespace mirorio.protocols.membership
 			try
 			{
 				receiver.JoinMulticastGroup(this.groupAddress, 50);
+				joined.Set();
 				
 				IPEndPoint senderAddress = new IPEndPoint(IPAddress.Any, 0);
 				
@@ -94,6 +99,8 @@ namespace mirorio.protocols.membership
 				Debug.WriteLine("[MulticastReceiver#listen] " + memberName + ": Exception occured! Message: " + e.Message);
 			}	
 
+			// Start waits no longer, also if the receiver could not join the group
+			joined.Set();
 			Debug.WriteLine("[MulticastReceiver#listen] " + memberName + ": Receiver left receive loop.");
 		}
 		
