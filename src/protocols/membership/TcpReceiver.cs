@@ -23,6 +23,7 @@ namespace mirorio.protocols.membership
 		private TcpClient client;
 		private Thread receiverThread;
 		private string memberName;
+		private ManualResetEvent listening = new ManualResetEvent(false);
 		
 		public TcpReceiver(string address, int port, string memberName, MessageReceivedDelegate listener)
 		{
@@ -45,6 +46,8 @@ namespace mirorio.protocols.membership
 		{
 			receiverThread.Start();
 			
+			// a message sent to the receiver once it was started must not be refused
+			listening.WaitOne();
 			Debug.WriteLine("[TcpReceiver#Start] " + memberName + ": TcpReceiver thread was started.");
 		}
 		
@@ -59,6 +62,7 @@ namespace mirorio.protocols.membership
 			{					
 				server = new TcpListener(this.address, this.listenerPort);								
 				server.Start();
+				listening.Set();
 				
 				// continue accepting connections in a loop..
 				while(isStopped() == false)
@@ -132,7 +136,14 @@ namespace mirorio.protocols.membership
 			{
 				Trace.WriteLine("[TcpReceiver#Receive] " + memberName + ": TcpReceiver thread was stopped.");
 			}
+			catch (InvalidOperationException)
+			{
+				// Stop closed the listener while no connection was awaited
+				Trace.WriteLine("[TcpReceiver#Receive] " + memberName + ": TcpReceiver was stopped.");
+			}
 			
+			// Start waits no longer, also if the receiver could not listen
+			listening.Set();
 			Trace.WriteLine("[TcpReceiver#Receive] " + memberName + ": Receive method left.");
 		}
 		
@@ -171,8 +182,12 @@ namespace mirorio.protocols.membership
 				client.Close();
 			}
 			
-			// .. and also stop the thread
-			this.receiverThread.Abort();
+			// .. and also stop the thread, if it does not end by itself (Mono may crash when
+			// a thread is aborted while it ends)
+			if (!this.receiverThread.Join(1000))
+			{
+				this.receiverThread.Abort();
+			}
 			
 			Debug.WriteLine("[TcpReceiver#Stop] " + memberName + ": called.");
 		}		
