@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using NUnit.Framework;
 
 namespace mirorio
@@ -29,5 +30,20 @@ namespace mirorio
 		{
 			Debug.WriteLine("[AbstractTest#TearDown] Tearing down the test.");
 		}		
+
+		/// <summary>
+		/// Waits until the condition holds, ten seconds at the most.
+		/// </summary>
+		/// <param name="condition">The condition to wait for.</param>
+		/// <returns>True, if the condition held in time.</returns>
+		protected static bool WaitUntil(Func<bool> condition)
+		{
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (!condition() && DateTime.Now < end)
+			{
+				Thread.Sleep(50);
+			}
+			return condition();
+		}
 	}
 }

@@ -7,7 +7,7 @@ namespace mirorio.protocols
   [TestFixture]
   public class ProtocolTest : AbstractTest
   {
-    private class TestProtocol : AbstractProtocol
+    internal class TestProtocol : AbstractProtocol
     {
       public TestProtocol(string name):base(name)
       {}
