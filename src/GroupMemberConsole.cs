@@ -124,7 +124,7 @@ namespace mirorio
 		
 		
 		/// <summary>
-		/// Initiates the console in a loop (until the user enters the quit command).
+		/// Initiates the console in a loop (until the user enters the quit command or the input ends).
 		/// </summary>
 		private void startConsole()
 		{
@@ -140,9 +140,9 @@ namespace mirorio
 			Console.WriteLine("-----------------------------------------------------");
 			Console.WriteLine();
 			Console.Write("> ");
-			// read commands in a loop (break the look by entering "quit")
+			// read commands in a loop (break the look by entering "quit" or by ending the input)
 			string input;
-			while ((input = Console.ReadLine()).Equals(COMMANDS[1, 0]) == false)
+			while ((input = Console.ReadLine()) != null && input.Equals(COMMANDS[1, 0]) == false)
 			{
 				string[] commands = input.Split(new char[] { ' ' }, 2);
 				

@@ -128,7 +128,7 @@ namespace mirorio
           Debug.WriteLine("[GroupMember#Receive] Taking message from incoming queue of UDP membership protocol...");
           var msg = protocolStack[0].TakeIncoming();
           Debug.WriteLine("[GroupMember#Receive] Message '" + msg.ToString() + "' received.");
-          messageDelegate.Invoke(msg);
+          messageDelegate?.Invoke(msg);
         }
         catch (BlockingQueueStoppedException)
         {

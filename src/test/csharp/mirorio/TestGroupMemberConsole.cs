@@ -20,11 +20,11 @@ namespace mirorio
 			StringAssert.StartsWith(expected, RunMain(args, ""));
 		}
 
-		[Test]
-		public void TestConsoleSession()
+		[TestCase("help\ngetgm\nfoo\nquit\n")]
+		[TestCase("help\ngetgm\nfoo\n")]
+		public void TestConsoleSession(string input)
 		{
-			string output = RunMain(new string[] { "test-group", "oscar", "224.0.0.22", "9080", "127.0.0.1", "9081" },
-			                        "help\ngetgm\nfoo\nquit\n");
+			string output = RunMain(new string[] { "test-group", "oscar", "224.0.0.22", "9080", "127.0.0.1", "9081" }, input);
 
 			foreach (string command in new string[] { "help", "quit", "send <message>", "getgm" })
 			{

@@ -36,7 +36,6 @@ namespace mirorio
 			GroupMember ernie = new GroupMember(CreateInitializer("ernie", "224.0.0.20", 9060, 9061));
 			GroupMember bert = new GroupMember(CreateInitializer("bert", "224.0.0.20", 9060, 9062));
 			ernie.SetMessageReceiver(delegate(Message msg) { Add(ernieMsgs, msg); });
-			bert.SetMessageReceiver(delegate(Message msg) { Add(bertMsgs, msg); });
 			bool bertLeft = false;
 
 			ernie.JoinGroup();
@@ -45,6 +44,8 @@ namespace mirorio
 				Assert.IsTrue(WaitUntil(() => ernie.GetGroupMembers().Length == 1));
 				bert.JoinGroup();
 				Assert.IsTrue(WaitUntil(() => ernie.GetGroupMembers().Length == 2 && bert.GetGroupMembers().Length == 2));
+				// bert has heard JOIN and ALIVE before he has a receiver
+				bert.SetMessageReceiver(delegate(Message msg) { Add(bertMsgs, msg); });
 
 				ernie.Send("hello bert");
 				Assert.IsTrue(WaitUntil(() => HasData(ernieMsgs, "hello bert") && HasData(bertMsgs, "hello bert")));
