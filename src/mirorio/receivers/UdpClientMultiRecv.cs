@@ -14,11 +14,11 @@ class UdpClientMultiRecv
         // connect to multicast group
 
         IPEndPoint ip = new IPEndPoint(IPAddress.Any, 9050);
-        EndPoint localEP = (EndPoint)ip;
+        EndPoint localEP = ip;
 
         s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
-        s.Bind((EndPoint)ip);
+        s.Bind(ip);
 
         s.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse("224.100.0.1")));
 
