@@ -31,7 +31,7 @@ namespace mirorio
       return this.portNumber;
     }
 
-    public String ToString()
+    public override String ToString()
     {
       return name + '|' + hostAddress + '|' + portNumber;
     }
