@@ -5,7 +5,7 @@ using mirorio.util;
 namespace mirorio.protocols
 {
 	/// <summary>
-	/// Represents a thread class which processes a queue (C# version).
+	/// Represents a thread class which processes a queue.
 	/// </summary>
 	public class WorkerThread
 	{
