@@ -74,7 +74,7 @@ namespace mirorio
 			protInit.ListenerAddress = "127.0.0.1";
 			protInit.ListenerPort = 9071;
 			protInit.MemberName = "grobi";
-			protInit.MessageCreator = new MessageCreator("grobi", "127.0.0.1", 9071);
+			protInit.MessageCreator = new MessageCreator(protInit.MemberName, protInit.ListenerAddress, protInit.ListenerPort);
 			AbstractProtocol[] stack = { new PassThroughProtocol(), new UdpMembershipProtocol(protInit) };
 			GroupMember grobi = new GroupMember(CreateInitializer("grobi", "224.0.0.21", 9070, 9071), stack);
 			List<Message> grobiMsgs = new List<Message>();

@@ -36,7 +36,7 @@ namespace mirorio.protocols.membership
 			protInit.ListenerPort = 9010;
 			protInit.GroupName = "test_group";
 			protInit.MemberName = "ernie";
-			protInit.MessageCreator = new MessageCreator("ernie", "127.0.0.1", 9010);
+			protInit.MessageCreator = new MessageCreator(protInit.MemberName, protInit.ListenerAddress, protInit.ListenerPort);
 		}
 
 		[SetUp]
